@@ -1,0 +1,39 @@
+using MimeVik.Core.Git;
+
+namespace MimeVik.Core.Hosting;
+
+public sealed record PrReview(string Author, string State, string Body, DateTimeOffset? When)
+{
+    public bool IsApproval => State.Equals("APPROVED", StringComparison.OrdinalIgnoreCase);
+
+    /// <summary>
+    /// Matches any state containing "CHANGES", so both "CHANGES_REQUESTED" and lowercase variants
+    /// count.
+    /// </summary>
+    public bool IsChangesRequested => State.Contains("CHANGES", StringComparison.OrdinalIgnoreCase);
+}
+
+public sealed record PrComment(string Author, string Body, DateTimeOffset? When);
+
+public sealed class PullRequestDetail
+{
+    public required PullRequestInfo Info { get; init; }
+
+    public string Body { get; init; } = "";
+
+    /// <summary>
+    /// Null means the service has not decided yet, which is distinct from false.
+    /// </summary>
+    public bool? Mergeable { get; init; }
+
+    public bool IsMerged { get; init; }
+
+    public string HeadSha { get; init; } = "";
+
+    /// <summary>
+    /// Get-only lists: fill them after construction rather than replacing them.
+    /// </summary>
+    public List<PrReview> Reviews { get; } = [];
+
+    public List<PrComment> Comments { get; } = [];
+}
