@@ -117,7 +117,7 @@ public sealed class AiService
             system,
             messages = new[] { new { role = "user", content = user } },
         };
-        var req = new HttpRequestMessage(HttpMethod.Post, "https://api.anthropic.com/v1/messages")
+        var req = new HttpRequestMessage(HttpMethod.Post, _settings.Current.AnthropicEndpoint)
         {
             Content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json"),
             Headers = { { "x-api-key", key }, { "anthropic-version", "2023-06-01" } },
@@ -132,7 +132,7 @@ public sealed class AiService
             model = _settings.Current.OpenAiModel,
             messages = new[] { new { role = "system", content = system }, new { role = "user", content = user } },
         };
-        var req = new HttpRequestMessage(HttpMethod.Post, "https://api.openai.com/v1/chat/completions")
+        var req = new HttpRequestMessage(HttpMethod.Post, _settings.Current.OpenAiEndpoint)
         {
             Content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json"),
             Headers = { Authorization = new AuthenticationHeaderValue("Bearer", key) },

@@ -2,6 +2,13 @@ using MimeVik.Core.Git;
 
 namespace MimeVik.Core.Hosting;
 
+/// <summary>One pull request (or merge request) as the provider lists it.</summary>
+public sealed record PullRequestInfo(
+    int Number, string Title, string Author, string SourceBranch, string TargetBranch, string Url);
+
+/// <summary>What a new pull request asks for: merge <c>SourceBranch</c> into <c>TargetBranch</c>.</summary>
+public sealed record CreatePullRequest(string Title, string Body, string SourceBranch, string TargetBranch);
+
 public sealed record PrReview(string Author, string State, string Body, DateTimeOffset? When)
 {
     public bool IsApproval => State.Equals("APPROVED", StringComparison.OrdinalIgnoreCase);
