@@ -15,22 +15,22 @@ public sealed class GitRepository
 
     /// <summary>The value of a config key as git resolves it, or null when the key is unset.</summary>
     public async Task<string?> GetConfigAsync(string key, CancellationToken ct = default) =>
-        (await RunCheckedAsync(["config", "--get", key], ct, nullOnExitOne: true).ConfigureAwait(false))?.TrimEnd('\r', '\n');
+        (await RunCheckedAsync(_path, ["config", "--get", key], ct, nullOnExitOne: true).ConfigureAwait(false))?.TrimEnd('\r', '\n');
 
     /// <summary>Sets a config key in the repository's config, or in the user's global one.</summary>
     public Task SetConfigAsync(string key, string value, bool global, CancellationToken ct = default) =>
-        RunCheckedAsync(global ? ["config", "--global", key, value] : ["config", key, value], ct);
+        RunCheckedAsync(_path, global ? ["config", "--global", key, value] : ["config", key, value], ct);
 
     /// <summary>The object id that <paramref name="rev"/> names, or null when it doesn't resolve.</summary>
     public async Task<string?> ResolveAsync(string rev, CancellationToken ct = default) =>
-        (await RunCheckedAsync(["rev-parse", "--verify", "--quiet", rev], ct, nullOnExitOne: true).ConfigureAwait(false))?.Trim();
+        (await RunCheckedAsync(_path, ["rev-parse", "--verify", "--quiet", rev], ct, nullOnExitOne: true).ConfigureAwait(false))?.Trim();
 
     /// <summary>Creates a branch at <paramref name="startPoint"/>, and switches to it when asked.</summary>
     public Task CreateBranchAsync(string name, string startPoint, bool checkout, CancellationToken ct = default) =>
-        RunCheckedAsync(checkout ? ["switch", "-c", name, startPoint] : ["branch", name, startPoint], ct);
+        RunCheckedAsync(_path, checkout ? ["switch", "-c", name, startPoint] : ["branch", name, startPoint], ct);
 
     public Task SwitchAsync(string branch, CancellationToken ct = default) =>
-        RunCheckedAsync(["switch", branch], ct);
+        RunCheckedAsync(_path, ["switch", branch], ct);
 
     /// <summary>
     /// Merges <paramref name="branch"/> into the current branch with git's default message. A merge
@@ -47,20 +47,21 @@ public sealed class GitRepository
 
     /// <summary>Creates an annotated tag on <paramref name="target"/>.</summary>
     public Task CreateTagAsync(string name, string target, string message, CancellationToken ct = default) =>
-        RunCheckedAsync(["tag", "-a", name, target, "-m", message], ct);
+        RunCheckedAsync(_path, ["tag", "-a", name, target, "-m", message], ct);
 
     /// <summary>Deletes a local branch; without <paramref name="force"/> git refuses an unmerged one.</summary>
     public Task DeleteBranchAsync(string name, bool force, CancellationToken ct = default) =>
-        RunCheckedAsync(["branch", force ? "-D" : "-d", name], ct);
+        RunCheckedAsync(_path, ["branch", force ? "-D" : "-d", name], ct);
 
     /// <summary>
-    /// Runs git in the repository and returns its standard output. A non-zero exit throws, except that
-    /// with <paramref name="nullOnExitOne"/> exit code 1, git's answer for an unset config key or a rev
-    /// that doesn't resolve, gives null.
+    /// Runs git as <see cref="RunAsync"/> does and returns its standard output. A non-zero exit throws,
+    /// except that with <paramref name="nullOnExitOne"/> exit code 1, git's answer for an unset config
+    /// key or a rev that doesn't resolve, gives null.
     /// </summary>
-    private async Task<string?> RunCheckedAsync(string[] args, CancellationToken ct, bool nullOnExitOne = false)
+    internal static async Task<string?> RunCheckedAsync(string? workingDirectory, string[] args, CancellationToken ct,
+        string? input = null, bool nullOnExitOne = false)
     {
-        var (code, output, error) = await RunAsync(_path, args, ct: ct).ConfigureAwait(false);
+        var (code, output, error) = await RunAsync(workingDirectory, args, input, ct: ct).ConfigureAwait(false);
         if (code == 1 && nullOnExitOne) return null;
         return code == 0 ? output : throw new GitCommandException(args, code, output + error);
     }

@@ -37,18 +37,11 @@ public static class GitCredentials
 
     /// <summary>Stores <paramref name="secret"/> for <paramref name="user"/> on <paramref name="host"/>.</summary>
     public static Task ApproveAsync(string host, string user, string secret, CancellationToken ct = default) =>
-        RunAsync("approve", Describe(host, user, secret), ct);
+        GitRepository.RunCheckedAsync(null, ["credential", "approve"], ct, Describe(host, user, secret));
 
     /// <summary>Erases what is stored for <paramref name="user"/> on <paramref name="host"/>.</summary>
     public static Task RejectAsync(string host, string user, CancellationToken ct = default) =>
-        RunAsync("reject", Describe(host, user, null), ct);
-
-    private static async Task RunAsync(string action, string input, CancellationToken ct)
-    {
-        string[] args = ["credential", action];
-        var (code, output, error) = await GitRepository.RunAsync(null, args, input, ct: ct).ConfigureAwait(false);
-        if (code != 0) throw new GitCommandException(args, code, output + error);
-    }
+        GitRepository.RunCheckedAsync(null, ["credential", "reject"], ct, Describe(host, user, null));
 
     private static string Describe(string host, string? user, string? secret) =>
         $"protocol=https\nhost={host}\n" +
