@@ -68,6 +68,7 @@ public sealed class ConflictDocument
         List<string>? oursLines = null;
         List<string>? baseLines = null;
         List<string>? theirsLines = null;
+        string? openMarker = null, baseMarker = null;
         var hunkIndex = 0;
 
         foreach (var line in lines)
@@ -80,6 +81,7 @@ public sealed class ConflictDocument
                     common = [];
                 }
 
+                openMarker = line;
                 oursLines = [];
                 baseLines = null;
                 theirsLines = [];
@@ -90,6 +92,7 @@ public sealed class ConflictDocument
             if (state == 1 && IsMarker(line, '|'))
             {
                 // diff3/zdiff3 base marker.
+                baseMarker = line;
                 baseLines = [];
                 state = 2;
                 continue;
@@ -124,17 +127,16 @@ public sealed class ConflictDocument
         // An unterminated conflict is kept as plain text rather than as a hunk.
         if (state != 0)
         {
-            // Markers are put back without their original labels, so the rebuilt text can differ
-            // from the input on these lines.
-            common.Add("<<<<<<<");
+            // The markers read so far are put back as they were, so the text renders back unchanged.
+            common.Add(openMarker!);
             common.AddRange(oursLines ?? []);
             if (baseLines is not null)
             {
-                common.Add("|||||||");
+                common.Add(baseMarker!);
                 common.AddRange(baseLines);
             }
 
-            common.Add("=======");
+            if (state == 3) common.Add("=======");
             common.AddRange(theirsLines ?? []);
         }
 

@@ -133,10 +133,10 @@ public static class RemoteUrlParser
             var at = authority.LastIndexOf('@');
             if (at >= 0) authority = authority[(at + 1)..];
 
-            // Strips the port, but not for a bracketed IPv6 literal whose colons belong to the
+            // Strips the port, but not a colon inside a bracketed IPv6 literal, which belongs to the
             // address.
             var colon = authority.LastIndexOf(':');
-            if (colon > 0 && !authority.StartsWith('[')) authority = authority[..colon];
+            if (colon > 0 && colon > authority.LastIndexOf(']')) authority = authority[..colon];
 
             return (authority.ToLowerInvariant(), path);
         }

@@ -30,8 +30,11 @@ public sealed class ConflictDocumentTests
     {
         var doc = ConflictDocument.Parse("<<<<<<<< eight\n<<<<<<< HEAD\nmine\n======= not a separator\n=======\nyours\n>>>>>>>x\n");
         Assert.Equal(0, doc.ConflictCount);
-        Assert.Equal(["<<<<<<<< eight", "<<<<<<<", "mine", "======= not a separator", "=======", "yours", ">>>>>>>x"],
+        Assert.Equal(["<<<<<<<< eight", "<<<<<<< HEAD", "mine", "======= not a separator", "=======", "yours", ">>>>>>>x"],
             doc.Segments.OfType<CommonSegment>().SelectMany(s => s.Lines));
+
+        var lone = "a\n<<<<<<< HEAD\nmine\n||||||| base\nold\n";
+        Assert.Equal(lone, ConflictDocument.Parse(lone).Render(new Dictionary<int, ConflictResolution>()));
 
         var noNewline = ConflictDocument.Parse("<<<<<<<\nm\n=======\nt\n>>>>>>>");
         Assert.Equal("m", noNewline.Render(new Dictionary<int, ConflictResolution> { [0] = new(ConflictChoice.Ours) }));
