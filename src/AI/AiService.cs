@@ -117,12 +117,11 @@ public sealed class AiService
             system,
             messages = new[] { new { role = "user", content = user } },
         };
-        var req = new HttpRequestMessage(HttpMethod.Post, _settings.Current.AnthropicEndpoint)
+        return new HttpRequestMessage(HttpMethod.Post, _settings.Current.AnthropicEndpoint)
         {
             Content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json"),
             Headers = { { "x-api-key", key }, { "anthropic-version", "2023-06-01" } },
         };
-        return req;
     }
 
     private HttpRequestMessage OpenAiRequest(string key, string system, string user)
@@ -132,12 +131,11 @@ public sealed class AiService
             model = _settings.Current.OpenAiModel,
             messages = new[] { new { role = "system", content = system }, new { role = "user", content = user } },
         };
-        var req = new HttpRequestMessage(HttpMethod.Post, _settings.Current.OpenAiEndpoint)
+        return new HttpRequestMessage(HttpMethod.Post, _settings.Current.OpenAiEndpoint)
         {
             Content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json"),
             Headers = { Authorization = new AuthenticationHeaderValue("Bearer", key) },
         };
-        return req;
     }
 
     private static string Truncate(string s, int max)

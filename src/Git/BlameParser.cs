@@ -42,7 +42,7 @@ public static class BlameParser
         var meta = new Dictionary<string, CommitMeta>(StringComparer.Ordinal);
 
         // Null between blocks means the next non-empty line is expected to be a header.
-        var currentSha = (string?)null;
+        string? currentSha = null;
         var lineNumber = 0;
         CommitMeta? current = null;
 
