@@ -237,8 +237,8 @@ public sealed class ConflictDocument
     {
         // Lines compare after trimming, so indentation and trailing-space differences count as
         // equal.
-        static bool Same(IReadOnlyList<string> x, IReadOnlyList<string> b)
-            => x.Count == b.Count && x.Select(Key).SequenceEqual(b.Select(Key));
+        static bool Same(IReadOnlyList<string> left, IReadOnlyList<string> right)
+            => left.Count == right.Count && left.Select(Key).SequenceEqual(right.Select(Key));
 
         if (Same(h.Ours, h.Theirs))
         {

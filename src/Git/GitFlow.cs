@@ -19,8 +19,8 @@ public sealed class GitFlow
         // Both branch keys must be set, because they are what mark the repository as using flow; a
         // missing prefix only falls back to its default.
         if (string.IsNullOrEmpty(main) || string.IsNullOrEmpty(develop)) return null;
-        async Task<string> Get(string k, string d) =>
-            await _repo.GetConfigAsync("gitflow.prefix." + k, ct).ConfigureAwait(false) ?? d;
+        async Task<string> Get(string key, string fallback) =>
+            await _repo.GetConfigAsync("gitflow.prefix." + key, ct).ConfigureAwait(false) ?? fallback;
         return new GitFlowConfig(main, develop,
             await Get("feature", "feature/"),
             await Get("release", "release/"),

@@ -143,12 +143,12 @@ public static class RemoteUrlParser
 
         // scp-style "user@host:path"; requiring the colon past index 1 and no backslash keeps
         // drive paths like "C:\repo" out.
-        var at2 = url.IndexOf(':');
-        if (at2 > 1 && !url.Contains('\\'))
+        var pathColon = url.IndexOf(':');
+        if (pathColon > 1 && !url.Contains('\\'))
         {
-            var head = url[..at2];
+            var head = url[..pathColon];
             var user = head.LastIndexOf('@');
-            return ((user >= 0 ? head[(user + 1)..] : head).ToLowerInvariant(), url[(at2 + 1)..]);
+            return ((user >= 0 ? head[(user + 1)..] : head).ToLowerInvariant(), url[(pathColon + 1)..]);
         }
 
         return (null, null);
